@@ -1,0 +1,117 @@
+using System;
+using System.Data;
+using System.Data.Odbc;
+using System.Data.SqlClient;
+using System.Xml.Serialization;
+using System.IO;
+using System.Windows.Forms;
+
+namespace PsgServer
+{
+    public class DefaultDataTable
+    {
+        SqlConnection sqlcon;
+        Server server;
+        public DefaultDataTable()
+        {
+                server = Utils.server;
+            sqlcon = server.sqlcon;
+        }
+
+        public void Load(string nameEntity, string fieldKeyEntity, Object[] param, string outFileName)
+        {
+            DataTable dt = new DataTable(nameEntity);
+            sqlcon.sqlcommand = string.Format("select * from {0} where {1} = {2} or 'null' = {2} ", nameEntity, fieldKeyEntity, param[0]);
+            sqlcon.filters(param,1);
+            sqlcon.cmd.CommandText = sqlcon.sqlcommand;
+            sqlcon.adapter.SelectCommand = sqlcon.cmd;
+            sqlcon.adapter.SelectCommand.Connection = sqlcon.conn;
+           
+            try
+            {
+                sqlcon.Open();
+                sqlcon.adapter.Fill(dt);
+            }
+            catch (Exception ex)
+            {
+                server.smsg(ex.Message);
+                
+            }
+            finally
+            {
+                sqlcon.Close();
+            }
+
+              dt.WriteXmlSchema(outFileName + ".xsd");
+
+                System.Xml.Serialization.XmlSerializer xmlS = new XmlSerializer(typeof(DataTable));
+                TextWriter tWriter = new StreamWriter(outFileName + ".xml");
+                xmlS.Serialize(tWriter, dt);
+                tWriter.Close();
+        }
+
+        public void LoadEntity(string nameEntity, string cmd, Object[] param, string outFileName)
+        {
+            DataTable dt = new DataTable(nameEntity);
+            sqlcon.sqlcommand = cmd;
+            sqlcon.cmd.CommandText = sqlcon.sqlcommand;
+            sqlcon.adapter.SelectCommand = sqlcon.cmd;
+            sqlcon.adapter.SelectCommand.Connection = sqlcon.conn;
+
+            try
+            {
+                sqlcon.Open();
+                sqlcon.adapter.Fill(dt);
+            }
+            catch (Exception ex)
+            {
+                server.smsg(ex.Message);
+
+            }
+            finally
+            {
+                sqlcon.Close();
+            }
+
+            dt.WriteXmlSchema(outFileName + ".xsd");
+
+            System.Xml.Serialization.XmlSerializer xmlS = new XmlSerializer(typeof(DataTable));
+            TextWriter tWriter = new StreamWriter(outFileName + ".xml");
+            xmlS.Serialize(tWriter, dt);
+            tWriter.Close();
+        }
+
+        public void Save(string fileXmlEntity)
+        {
+            DataTable dt = new DataTable();
+            XmlSerializer XmlS = new XmlSerializer(typeof(DataTable));
+            FileStream fs = new FileStream(Server.SqlDirectory + fileXmlEntity.ToString() + ".xml", FileMode.Open);
+            dt = (DataTable)XmlS.Deserialize(fs);
+            fs.Close();
+
+            sqlcon.cmd.CommandText = "select * from " + dt.TableName;
+            sqlcon.adapter.SelectCommand = sqlcon.cmd;
+            sqlcon.adapter.SelectCommand.Connection = sqlcon.conn;
+
+            OdbcCommandBuilder sqlcmd = new OdbcCommandBuilder(sqlcon.adapter);
+            
+
+            
+
+            try
+            {
+                sqlcon.Open();
+                sqlcon.adapter.Update(dt);
+            }
+            catch (Exception ex)
+            {
+                server.smsg(ex.Message);
+            }
+            finally
+            {
+                sqlcon.Close();
+            }
+        }
+        
+    }
+} // end PsgDataTable.cs

@@ -1,0 +1,12 @@
+namespace PsgServer
+{
+    public class TypeCommand
+    {
+        public static string CSharp = "csharp";
+        public static string CSharpPlus = "csharp+";
+
+        public TypeCommand()
+        {
+        }
+    }
+}
