@@ -30,7 +30,7 @@ namespace PsgServer
         #endregion
 
         #region Instance Fields
-        private string pathLibrary = Application.StartupPath + "\\csharpdll\\";
+        public string pathLibrary = Application.StartupPath + "\\csharpdll\\";
 
         private string command = string.Empty;
         public string cname = string.Empty;
