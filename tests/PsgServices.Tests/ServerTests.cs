@@ -45,7 +45,9 @@ namespace PsgServices.Tests
             Assert.Equal(2, Exported().Rows.Count);
 
             File.Delete(Path.Combine(root, "work_", "g1.xml"));
-            server.LoadList("customer", "code", new object[] { "'A1'" }, Connection);
+            server.obj = new PsgHost.Host();
+            string messages = HostTests.Messages(() => server.LoadList("customer", "code", new object[] { "'A1'" }, Connection));
+            Assert.Contains("Class 'customer' not found.", messages);
             Assert.False(File.Exists(Path.Combine(root, "work_", "g1.xml")));
         }
 
