@@ -30,7 +30,7 @@ namespace PsgServer
         #endregion
 
         #region Instance Fields
-        public string pathLibrary = Application.StartupPath + "\\csharpdll\\";
+        public string pathLibrary = Path.Combine(Application.StartupPath, "csharpdll") + Path.DirectorySeparatorChar;
 
         private string command = string.Empty;
         public string cname = string.Empty;

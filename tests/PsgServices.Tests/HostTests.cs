@@ -12,6 +12,7 @@ namespace PsgServices.Tests
     {
         static readonly string ExampleDirectory = AppDomain.CurrentDomain.BaseDirectory
             .Replace(Path.Combine("tests", "PsgServices.Tests"), Path.Combine("example", "PsgHost"));
+        static readonly string Stubs = Path.GetFullPath(Path.Combine(ExampleDirectory, "..", "..", "..", "..", "..", "stubs"));
 
         [Fact]
         public void PsgSaveCsSavesDecodedCodeThroughExample()
@@ -19,6 +20,19 @@ namespace PsgServices.Tests
             string code = "public string hello(string[] param) { return \"Hello \" + param[0]; }";
             Assert.Equal("OK", RunExample("csharp+", "PSGSAVECS#'x','hello','" + Base64(code) + "','_g1','admin'"));
             Assert.Equal(code, File.ReadAllText(Path.Combine(ExampleDirectory, "csharpdll", "hello.cs")));
+        }
+
+        [Fact]
+        public void WebServiceCompilesAndRunsThroughExample()
+        {
+            RunExample("csharp+", "PSGSAVECS#'hello','" + Base64("public string hello(string[] param) { return \"Hello \" + param[0]; }") + "','admin'");
+            Assert.Equal("Hello 'world'", RunExample("csharp", "hello#'world','admin'"));
+            Assert.Equal("Hello 'again'", RunExample("csharp", "hello#'again','admin'"));
+
+            RunExample("csharp+", "PSGSAVECS#'home','" + Base64("public string home(string[] param) { return Utils.server.getuserprop(Server.loginname, \"HOME\"); }") + "','admin'");
+            Assert.Equal(Environment.GetEnvironmentVariable("HOME"), RunExample("csharp", "home#'x','admin'"));
+
+            Assert.Equal("Web service 'nosuch' not exist!", RunExample("csharp", "nosuch#'x','admin'"));
         }
 
         [Fact]
@@ -72,6 +86,7 @@ namespace PsgServices.Tests
             start.WorkingDirectory = ExampleDirectory;
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
+            start.EnvironmentVariables["PATH"] = Stubs + Path.PathSeparator + start.EnvironmentVariables["PATH"];
             using (Process process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd().Trim();
