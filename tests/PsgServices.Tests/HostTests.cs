@@ -50,7 +50,7 @@ namespace PsgServices.Tests
             Assert.Equal(connection, server.usercon.main_connection);
             Assert.Equal(home, server.usercon.getuserprop("admin", "HOME"));
             Assert.Equal("c", server.usercon.accept("c"));
-            Assert.Contains("m", Messages(() => server.usercon.smsg("m")));
+            Assert.Equal("m" + Environment.NewLine, Messages(() => server.usercon.smsg("m")));
 
             server.debug = true;
             Assert.Equal("own", server.main_connection);
