@@ -20,7 +20,7 @@ namespace PsgServices.Tests
         {
             foreach (string dir in new[] { "dir", "sql", "work_" })
                 Directory.CreateDirectory(Path.Combine(root, dir));
-            Exec("drop table if exists customer; create table customer(code varchar primary key, name varchar, amount numeric); insert into customer values ('A1','Alpha',10),('B2','Beta',3)");
+            Scalar("drop table if exists customer; create table customer(code varchar primary key, name varchar, amount numeric); insert into customer values ('A1','Alpha',10),('B2','Beta',3)");
             server = new Server(Path.Combine(root, "dir"));
             Server.PsgGuid = "g1";
         }
@@ -93,15 +93,6 @@ namespace PsgServices.Tests
         {
             using (FileStream fs = File.OpenRead(Path.Combine(root, "work_", name + ".xml")))
                 return (DataTable)new XmlSerializer(typeof(DataTable)).Deserialize(fs);
-        }
-
-        static void Exec(string sql)
-        {
-            using (OdbcConnection conn = new OdbcConnection(Connection))
-            {
-                conn.Open();
-                new OdbcCommand(sql, conn).ExecuteNonQuery();
-            }
         }
 
         static object Scalar(string sql)
