@@ -17,6 +17,8 @@ namespace PsgServer
             string code = param[1].ToString();
             code = code.Substring(1, code.Length - 2);
 
+            if (name.IndexOfAny(new char[] { '/', '\\' }) >= 0)
+                return "Invalid web service name '" + name + "'.";
             string pathLibrary = Utils.server.pathLibrary;
             File.WriteAllText(pathLibrary + name + ".cs", Server.DecodeFrom64(code));
             File.Delete(pathLibrary + name + ".dll");

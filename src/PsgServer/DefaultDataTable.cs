@@ -21,7 +21,9 @@ namespace PsgServer
         public void Load(string nameEntity, string fieldKeyEntity, Object[] param, string outFileName)
         {
             DataTable dt = new DataTable(nameEntity);
-            sqlcon.sqlcommand = string.Format("select * from {0} where {1} = {2} or 'null' = {2} ", nameEntity, fieldKeyEntity, param[0]);
+            sqlcon.sqlcommand = string.Format("select * from {0} where {1} = ? or 'null' = ? ", SqlConnection.Quote(nameEntity), SqlConnection.Quote(fieldKeyEntity));
+            sqlcon.AddValue(param[0]);
+            sqlcon.AddValue(param[0]);
             sqlcon.filters(param,1);
             sqlcon.cmd.CommandText = sqlcon.sqlcommand;
             sqlcon.adapter.SelectCommand = sqlcon.cmd;
@@ -35,7 +37,7 @@ namespace PsgServer
             catch (Exception ex)
             {
                 server.smsg(ex.Message);
-                
+                return;
             }
             finally
             {
@@ -66,7 +68,7 @@ namespace PsgServer
             catch (Exception ex)
             {
                 server.smsg(ex.Message);
-
+                return;
             }
             finally
             {
@@ -85,11 +87,10 @@ namespace PsgServer
         {
             DataTable dt = new DataTable();
             XmlSerializer XmlS = new XmlSerializer(typeof(DataTable));
-            FileStream fs = new FileStream(Server.SqlDirectory + fileXmlEntity.ToString() + ".xml", FileMode.Open);
-            dt = (DataTable)XmlS.Deserialize(fs);
-            fs.Close();
+            using (FileStream fs = new FileStream(Server.SqlDirectory + fileXmlEntity.ToString() + ".xml", FileMode.Open))
+                dt = (DataTable)XmlS.Deserialize(fs);
 
-            sqlcon.cmd.CommandText = "select * from " + dt.TableName;
+            sqlcon.cmd.CommandText = "select * from " + SqlConnection.Quote(dt.TableName);
             sqlcon.adapter.SelectCommand = sqlcon.cmd;
             sqlcon.adapter.SelectCommand.Connection = sqlcon.conn;
 

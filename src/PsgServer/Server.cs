@@ -121,7 +121,8 @@ namespace PsgServer
                             string tablename = args[0].Replace("'", "");
                             string primaryKey = args[1].Replace("'", "");
                             string keyValue = args[2];
-                            sqlcon.cmd.CommandText = string.Format(" delete from {0} where {1} = {2} ", tablename, primaryKey, keyValue);
+                            sqlcon.cmd.CommandText = string.Format(" delete from {0} where {1} = ? ", SqlConnection.Quote(tablename), SqlConnection.Quote(primaryKey));
+                            sqlcon.AddValue(keyValue);
                             sqlcon.cmd.ExecuteNonQuery();
                             returnvalue = "OK";
                         }
@@ -136,7 +137,9 @@ namespace PsgServer
                             string field = args[3].Replace("'", "");
                             string fieldValue = args[4];
 
-                            sqlcon.cmd.CommandText = string.Format(" update {0} set {3} = {4} where {1} = {2} ", tablename, primaryKey, keyValue, field, fieldValue);
+                            sqlcon.cmd.CommandText = string.Format(" update {0} set {2} = ? where {1} = ? ", SqlConnection.Quote(tablename), SqlConnection.Quote(primaryKey), SqlConnection.Quote(field));
+                            sqlcon.AddValue(fieldValue);
+                            sqlcon.AddValue(keyValue);
                             sqlcon.cmd.ExecuteNonQuery();
                             returnvalue = "OK";
                         }
@@ -150,7 +153,8 @@ namespace PsgServer
                             string primaryKey = args[1].Replace("'", "");
                             string keyValue = args[2];
 
-                            sqlcon.cmd.CommandText = string.Format(" delete from {0} where {1} = {2} ", tablename, primaryKey, keyValue);
+                            sqlcon.cmd.CommandText = string.Format(" insert into {0} ({1}) values (?) ", SqlConnection.Quote(tablename), SqlConnection.Quote(primaryKey));
+                            sqlcon.AddValue(keyValue);
                             sqlcon.cmd.ExecuteNonQuery();
                             returnvalue = "OK";
                         }
@@ -245,7 +249,7 @@ namespace PsgServer
                     }
                     
 
-                    if (!File.Exists(pathLibrary + String.Format("{0}.cs", command)))
+                    if (command.IndexOfAny(new char[] { '/', '\\' }) >= 0 || !File.Exists(pathLibrary + String.Format("{0}.cs", command)))
                         return String.Format("Web service '{0}' not exist!", command);
 
                     if (!File.Exists(pathLibrary + String.Format("{0}.dll", command)))
@@ -272,7 +276,7 @@ namespace PsgServer
                         ProcessStartInfo start = new ProcessStartInfo("cmd.exe", String.Format("/C csc /reference:psgservices.dll /target:library {0}.cs", command));
                         start.WindowStyle = ProcessWindowStyle.Hidden;
                         start.WorkingDirectory = pathLibrary;
-                        Process.Start(start);
+                        Process.Start(start).WaitForExit();
                     }
                 }
 
@@ -282,7 +286,7 @@ namespace PsgServer
                     ProcessStartInfo start = new ProcessStartInfo("cmd.exe", String.Format("/C csc /reference:psgservices.dll /target:library {0}.cs", command));
                     start.WindowStyle = ProcessWindowStyle.Hidden;
                     start.WorkingDirectory = pathLibrary;
-                    Process.Start(start);
+                    Process.Start(start).WaitForExit();
 
                     Thread.Sleep(1000);
                     secondexit++;
@@ -301,7 +305,7 @@ namespace PsgServer
             string filename = _filename;
             string strpsgguid = string.Empty;
             string methodname = _methodname;
-            
+            if (param1 == null) param1 = new string[0];
 
             foreach (string s in param1)
             {
@@ -324,14 +328,13 @@ namespace PsgServer
                         string result = methodinfo.Invoke(classInstance, new object[] { param1 }).ToString();
                         return result;
                     }
-                    else return string.Format("Command '{0}' not found.", methodname);
                 }
             }
             catch (Exception ex)
             {
                 return ex.Message;
             }
-            return "";
+            return string.Format("Command '{0}' not found.", methodname);
         }
 
         public string InvokeAppServices(string command , object[] param )
@@ -350,7 +353,7 @@ namespace PsgServer
                 {
                     ParameterInfo[] params0 = methodinfo.GetParameters();
 
-                    object[] object_param = new object[param.Length];
+                    object[] object_param = new object[params0.Length];
 
                     
 
@@ -659,10 +662,8 @@ namespace PsgServer
         public T Deserialize<T>(string fileName)
         {
             XmlSerializer XmlS = new XmlSerializer(typeof(T));
-            FileStream fs = new FileStream(PsgServer.Server.SqlDirectory + fileName + ".xml", FileMode.Open);
-            object obj = XmlS.Deserialize(fs);
-            fs.Close();
-            return (T)obj;
+            using (FileStream fs = new FileStream(PsgServer.Server.SqlDirectory + fileName + ".xml", FileMode.Open))
+                return (T)XmlS.Deserialize(fs);
         }
 
         

@@ -31,6 +31,30 @@ namespace PsgServer
         public void Close()
         {
             conn.Close();
+            cmd.Parameters.Clear();
+        }
+
+        /// <summary>
+        /// Quotes a table or column name, part by part, folded to lower case as PostgreSQL folds an unquoted name.
+        /// </summary>
+        public static string Quote(string name)
+        {
+            string[] parts = name.Trim().ToLowerInvariant().Split('.');
+            for (int i = 0; i < parts.Length; i++)
+                parts[i] = "\"" + parts[i].Replace("\"", "\"\"") + "\"";
+            return string.Join(".", parts);
+        }
+
+        /// <summary>
+        /// Adds a value written as in a command ('text', a number or null) to cmd, for the next ? of its text.
+        /// </summary>
+        public void AddValue(Object value)
+        {
+            string text = value.ToString().Trim();
+            object parameter = text.ToLowerInvariant() == "null" ? (object)DBNull.Value : text;
+            if (text.Length > 1 && text.StartsWith("'") && text.EndsWith("'"))
+                parameter = text.Substring(1, text.Length - 2).Replace("''", "'");
+            cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, parameter);
         }
 
         public void filters(Object[] param, int start)

@@ -31,6 +31,7 @@ namespace PsgServices.Tests
 
             RunExample("csharp+", "PSGSAVECS#'home','" + Base64("public string home(string[] param) { return Utils.server.getuserprop(Server.loginname, \"HOME\"); }") + "','admin'");
             Assert.Equal(Environment.GetEnvironmentVariable("HOME"), RunExample("csharp", "home#'x','admin'"));
+            Assert.Equal(Environment.GetEnvironmentVariable("HOME"), RunExample("csharp", "home#'admin'"));
 
             Assert.Equal("Web service 'nosuch' not exist!", RunExample("csharp", "nosuch#'x','admin'"));
         }

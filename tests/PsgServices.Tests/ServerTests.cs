@@ -36,6 +36,10 @@ namespace PsgServices.Tests
             DataTable dt = Exported();
             Assert.Equal(1, dt.Rows.Count);
             Assert.Equal("A1", dt.Rows[0]["code"]);
+
+            server.LoadDataTable("customer", "code", new object[] { "'B2'" }, Connection);
+            Assert.Equal("B2", Exported().Rows[0]["code"]);
+            Assert.Equal(1, Exported().Rows.Count);
         }
 
         [Fact]
@@ -85,6 +89,9 @@ namespace PsgServices.Tests
 
             Assert.Equal("OK", server.RunCommandPsgDev("deleterecord#'customer','code','A1'", null));
             Assert.Equal(1L, Convert.ToInt64(Scalar("select count(*) from customer")));
+
+            Assert.Equal("OK", server.RunCommandPsgDev("insert1#'customer','code','D4'", null));
+            Assert.Equal("D4", Scalar("select code from customer where code = 'D4'"));
 
             Assert.Contains("nosuchtable", server.RunCommandPsgDev("deleterecord#'nosuchtable','code','A1'", null));
         }
