@@ -38,8 +38,9 @@ namespace PsgServices.Tests
             Assert.Equal("A1", dt.Rows[0]["code"]);
 
             server.LoadDataTable("customer", "code", new object[] { "'B2'" }, Connection);
-            Assert.Equal("B2", Exported().Rows[0]["code"]);
-            Assert.Equal(1, Exported().Rows.Count);
+            dt = Exported();
+            Assert.Equal(1, dt.Rows.Count);
+            Assert.Equal("B2", dt.Rows[0]["code"]);
         }
 
         [Fact]
