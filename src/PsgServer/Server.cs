@@ -542,7 +542,7 @@ namespace PsgServer
                     System.Reflection.MethodInfo methodinfo = type.GetMethod("Save");
                     if (methodinfo != null)
                     {
-                        methodinfo.Invoke(classInstance, new object[] { fileXmlEntity }).ToString();
+                        methodinfo.Invoke(classInstance, new object[] { fileXmlEntity });
                     }
                 }
             }

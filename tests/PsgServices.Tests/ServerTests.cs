@@ -75,7 +75,8 @@ namespace PsgServices.Tests
             dt.Rows.Add("C3", "Gamma", 7);
             server.Serialize(dt, Server.SqlDirectory + "s1");
 
-            server.save(1, "customer", "s1", Connection);
+            server.obj = new PsgHost.Host();
+            Assert.Equal("", HostTests.Messages(() => server.save(1, "customer", "s1", Connection)));
 
             Assert.Equal("Gamma", Scalar("select name from customer where code = 'C3'"));
             Assert.Equal("Changed", Scalar("select name from customer where code = '" + dt.Rows[0]["code"] + "'"));
