@@ -300,18 +300,9 @@ namespace PsgServer
             }
         }
 
-        public string RunMethod(String _filename, string _methodname, string[] param1)
+        public string RunMethod(String filename, string methodname, string[] param1)
         {
-            string filename = _filename;
-            string strpsgguid = string.Empty;
-            string methodname = _methodname;
             if (param1 == null) param1 = new string[0];
-
-            foreach (string s in param1)
-            {
-                if (!string.IsNullOrEmpty(strpsgguid)) strpsgguid = strpsgguid + "," + s;
-                else strpsgguid = s;
-            }
 
             try
             {
@@ -325,8 +316,7 @@ namespace PsgServer
                     System.Reflection.MethodInfo methodinfo = type.GetMethod(methodname);
                     if (methodinfo != null)
                     {
-                        string result = methodinfo.Invoke(classInstance, new object[] { param1 }).ToString();
-                        return result;
+                        return methodinfo.Invoke(classInstance, new object[] { param1 }).ToString();
                     }
                 }
             }
@@ -375,7 +365,7 @@ namespace PsgServer
                                 return smsg(String.Format(" Invalid parameter: {0}. Details: {1} ", par.Name, ex.Message));
                             }
                         }
-                        return methodinfo.Invoke(psgcsap, object_param).ToString(); ;
+                        return methodinfo.Invoke(psgcsap, object_param).ToString();
                     }
                 }
                 else throw new Exception("Method '" + command + "' not found.");
@@ -673,9 +663,7 @@ namespace PsgServer
         #region PSG
         public string PSGSAVECS(object[] param)
         {
-            AppServices app = new AppServices();
-            string x = app.PSGSAVECS(param);
-            return x;
+            return new AppServices().PSGSAVECS(param);
         }
 
         #endregion
