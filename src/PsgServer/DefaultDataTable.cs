@@ -85,16 +85,16 @@ namespace PsgServer
 
         public void Save(string fileXmlEntity)
         {
-            DataTable dt = new DataTable();
+            DataTable dt;
             XmlSerializer XmlS = new XmlSerializer(typeof(DataTable));
-            using (FileStream fs = new FileStream(Server.SqlDirectory + fileXmlEntity.ToString() + ".xml", FileMode.Open))
+            using (FileStream fs = new FileStream(Server.SqlDirectory + fileXmlEntity + ".xml", FileMode.Open))
                 dt = (DataTable)XmlS.Deserialize(fs);
 
             sqlcon.cmd.CommandText = "select * from " + SqlConnection.Quote(dt.TableName);
             sqlcon.adapter.SelectCommand = sqlcon.cmd;
             sqlcon.adapter.SelectCommand.Connection = sqlcon.conn;
 
-            OdbcCommandBuilder sqlcmd = new OdbcCommandBuilder(sqlcon.adapter);
+            OdbcCommandBuilder builder = new OdbcCommandBuilder(sqlcon.adapter);
             
 
             
@@ -115,4 +115,4 @@ namespace PsgServer
         }
         
     }
-} // end PsgDataTable.cs
+} // end DefaultDataTable.cs

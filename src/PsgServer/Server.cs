@@ -335,7 +335,7 @@ namespace PsgServer
             try
             {
                 
-                AppServices psgcsap = new AppServices();
+                AppServices appServices = new AppServices();
                 cname = command;
                 Type type = typeof(AppServices);
                 System.Reflection.MethodInfo methodinfo = type.GetMethod(command);
@@ -348,7 +348,7 @@ namespace PsgServer
                     
 
                     if (param.Length >= 1 && (params0.Length == 1))
-                        return methodinfo.Invoke(psgcsap, new object[] { param }).ToString();
+                        return methodinfo.Invoke(appServices, new object[] { param }).ToString();
                     else
                     {
                         // Convert the parameters
@@ -365,7 +365,7 @@ namespace PsgServer
                                 return smsg(String.Format(" Invalid parameter: {0}. Details: {1} ", par.Name, ex.Message));
                             }
                         }
-                        return methodinfo.Invoke(psgcsap, object_param).ToString();
+                        return methodinfo.Invoke(appServices, object_param).ToString();
                     }
                 }
                 else throw new Exception("Method '" + command + "' not found.");
@@ -445,7 +445,7 @@ namespace PsgServer
             for (int i = 0; i < types.Length; i++)
             {
                 Type type = types[i];
-                if (type.Name.ToLower() == nameEntity.ToString().ToLower())
+                if (type.Name.ToLower() == nameEntity.ToLower())
                 {
                     isLoad = true;
                     object classInstance = Activator.CreateInstance(type);
@@ -526,7 +526,7 @@ namespace PsgServer
             for (int i = 0; i < types.Length; i++)
             {
                 Type type = types[i];
-                if (type.Name.ToLower() == nameEntity.ToString().ToLower())
+                if (type.Name.ToLower() == nameEntity.ToLower())
                 {
                     object classInstance = Activator.CreateInstance(type);
                     System.Reflection.MethodInfo methodinfo = type.GetMethod("Save");
