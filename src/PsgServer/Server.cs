@@ -103,6 +103,7 @@ namespace PsgServer
 
             obj = usercon.obj;
         }
+        #endregion
 
         public string RunCommandPsgDev(string cmd , Object obj)
         {
@@ -665,8 +666,6 @@ namespace PsgServer
         {
             return new AppServices().PSGSAVECS(param);
         }
-
-        #endregion
 
         #endregion
 
